@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace McSkin3D
+{
+    public partial class App : Application
+    {
+    }
+}
