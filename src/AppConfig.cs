@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.Json;
 
 namespace McSkin3D
@@ -30,5 +31,22 @@ namespace McSkin3D
 
         // 语言
         public int Language { get; set; } = 1;
+
+        public static AppConfig Load(string path)
+        {
+            try
+            {
+                return JsonSerializer.Deserialize<AppConfig>(File.ReadAllText(path)) ?? new AppConfig();
+            }
+            catch
+            {
+                return new AppConfig();
+            }
+        }
+
+        public void Save(string path)
+        {
+            File.WriteAllText(path, JsonSerializer.Serialize(this));
+        }
     }
 }
