@@ -173,7 +173,6 @@ namespace McSkin3D
 			visual.Children.Add(capeGroup);
 			visual.Children.Add(elytraRootGroup);
 			visual.Children.Add(overlayGroup); // Outer Layer
-			visual.Children.Add(overlayGroup); // Outer Layer
 
 			return new SkinModel
 			{
