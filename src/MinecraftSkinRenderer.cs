@@ -81,7 +81,7 @@ namespace McSkin3D
 			// --- MODEL GENERATION: Z-FIGHTING LAYERING ---
 			var skinGroup = new Model3DGroup();
 			var overlayGroup = new Model3DGroup();
-			var armorGroup = new Model3DGroup();
+			var outlineGroup = new Model3DGroup();
 
 			// Inner (Body, Arms, Legs): -0.005px (Protects Skin, Fixes Z-fight)
 			double innerDil = -0.005;
@@ -90,17 +90,17 @@ namespace McSkin3D
 
 			// --- Body Group ---
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tBody, 0, 18, 0, 8, 12, 4, 16, 16, innerDil));
-			armorGroup.Children.Add(CreateOutlineWrapped(tBody, 0, 18, 0, 8, 12, 4, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tBody, 0, 18, 0, 8, 12, 4, outerDil));
 			if (_skinH == 64) overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tBody, 0, 18, 0, 8, 12, 4, 16, 32, 0.25));
 
 			// --- Head Group ---
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tHead, 0, 28, 0, 8, 8, 8, 0, 0, innerDil));
-			armorGroup.Children.Add(CreateOutlineWrapped(tHead, 0, 28, 0, 8, 8, 8, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tHead, 0, 28, 0, 8, 8, 8, outerDil));
 			overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tHead, 0, 28, 0, 8, 8, 8, 32, 0, 0.5));
 
 			// --- Right Arm ---
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tRArm, 6, 18, 0, 4, 12, 4, 40, 16, innerDil));
-			armorGroup.Children.Add(CreateOutlineWrapped(tRArm, 6, 18, 0, 4, 12, 4, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tRArm, 6, 18, 0, 4, 12, 4, outerDil));
 			if (_skinH == 64) overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tRArm, 6, 18, 0, 4, 12, 4, 40, 32, 0.25));
 
 			// --- Left Arm ---
@@ -109,7 +109,7 @@ namespace McSkin3D
 			bool lArmMirror = (_skinH != 64); // Only mirror for legacy 64x32
 
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tLArm, -6, 18, 0, 4, 12, 4, lArmX, lArmY, innerDil, lArmMirror));
-			armorGroup.Children.Add(CreateOutlineWrapped(tLArm, -6, 18, 0, 4, 12, 4, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tLArm, -6, 18, 0, 4, 12, 4, outerDil));
 			if (_skinH == 64) overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tLArm, -6, 18, 0, 4, 12, 4, 48, 48, 0.25));
 
 			// --- Legs (Linked to root yaw) ---
@@ -119,14 +119,14 @@ namespace McSkin3D
 
 			// Right Leg
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, 2 + legDilH, legX, 0, 4, 12, 4, 0, 16, innerDil));
-			armorGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, 2 + legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, 2 + legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, 2 + legDilH, legOutlineY, 0, 4, 12, 4, 0, 16, innerDil));
 
 			// Left Leg
 			int lLegU = (_skinH == 64) ? 16 : 0;
 			int lLegV = (_skinH == 64) ? 48 : 16;
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, -2 - legDilH, legX, 0, 4, 12, 4, lLegU, lLegV, innerDil, lArmMirror));
-			armorGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, -2 - legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
+			outlineGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, -2 - legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
 
 			if (_skinH == 64)
 			{
@@ -190,7 +190,7 @@ namespace McSkin3D
 				LeftArmRotateZ = rotLArmRoll,
 				SneakTranslate = transBodySneak,
 				BodyBend = rotBodyBend,
-				OutlineGroup = armorGroup // Map for Item Glint
+				OutlineGroup = outlineGroup
 			};
 		}
 
@@ -466,7 +466,6 @@ namespace McSkin3D
 			// Back
 			AddInvertedFace(mesh, p6, p5, p8, p7);
 
-			// USE BLACK INSTEAD OF GLINT BRUSH
 			var mat = new DiffuseMaterial(new SolidColorBrush(Colors.Black));
 
 			var model = new GeometryModel3D(mesh, mat);
