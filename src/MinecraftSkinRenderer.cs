@@ -104,34 +104,34 @@ namespace McSkin3D
 			if (_skinH == 64) overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tRArm, 6, 18, 0, 4, 12, 4, 40, 32, 0.25));
 
 			// --- Left Arm ---
-			int lArmX = (_skinH == 64) ? 32 : 40;
-			int lArmY = (_skinH == 64) ? 48 : 16;
-			bool lArmMirror = (_skinH != 64); // Only mirror for legacy 64x32
+			int lArmU = (_skinH == 64) ? 32 : 40;
+			int lArmV = (_skinH == 64) ? 48 : 16;
+			bool mirrorLeftLimbs = (_skinH != 64); // Only mirror for legacy 64x32
 
-			skinGroup.Children.Add(CreatePartWrapped(matBody, tLArm, -6, 18, 0, 4, 12, 4, lArmX, lArmY, innerDil, lArmMirror));
+			skinGroup.Children.Add(CreatePartWrapped(matBody, tLArm, -6, 18, 0, 4, 12, 4, lArmU, lArmV, innerDil, mirrorLeftLimbs));
 			outlineGroup.Children.Add(CreateOutlineWrapped(tLArm, -6, 18, 0, 4, 12, 4, outerDil));
 			if (_skinH == 64) overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tLArm, -6, 18, 0, 4, 12, 4, 48, 48, 0.25));
 
 			// --- Legs (Linked to root yaw) ---
-			double legX = 5.995;
+			double legY = 5.995;
 			double legDilH = 0.005; // Extra wide dilation for legs
 			double legOutlineY = 5.995;
 
 			// Right Leg
-			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, 2 + legDilH, legX, 0, 4, 12, 4, 0, 16, innerDil));
+			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, 2 + legDilH, legY, 0, 4, 12, 4, 0, 16, innerDil));
 			outlineGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, 2 + legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
 			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, 2 + legDilH, legOutlineY, 0, 4, 12, 4, 0, 16, innerDil));
 
 			// Left Leg
 			int lLegU = (_skinH == 64) ? 16 : 0;
 			int lLegV = (_skinH == 64) ? 48 : 16;
-			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, -2 - legDilH, legX, 0, 4, 12, 4, lLegU, lLegV, innerDil, lArmMirror));
+			skinGroup.Children.Add(CreatePartWrapped(matBody, tBodyYaw, -2 - legDilH, legY, 0, 4, 12, 4, lLegU, lLegV, innerDil, mirrorLeftLimbs));
 			outlineGroup.Children.Add(CreateOutlineWrapped(tBodyYaw, -2 - legDilH, legOutlineY, 0, 4, 12, 4, outerDil));
 
 			if (_skinH == 64)
 			{
-				overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tBodyYaw, 2 + legDilH, legX, 0, 4, 12, 4, 0, 32, 0.25));
-				overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tBodyYaw, -2 - legDilH, legX, 0, 4, 12, 4, 0, 48, 0.25));
+				overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tBodyYaw, 2 + legDilH, legY, 0, 4, 12, 4, 0, 32, 0.25));
+				overlayGroup.Children.Add(CreatePartWrapped(matOverlay, tBodyYaw, -2 - legDilH, legY, 0, 4, 12, 4, 0, 48, 0.25));
 			}
 
 			// --- Cape (Parented to Body) ---
