@@ -29,7 +29,7 @@ namespace McSkin3D
 			DiffuseMaterial matElytra = rawElytra != null
 				? new DiffuseMaterial(MakeBrush(UpscaleTexture(rawElytra, 16, false)))
 				: new DiffuseMaterial(new SolidColorBrush(Colors.Gray));
-			// 2. Transforms (Mapped Specific Properties)
+			// 2. Transforms
 
 			// --- Root Yaw ---
 			AxisAngleRotation3D rotBodyYaw = new AxisAngleRotation3D(new Vector3D(0, 1, 0), 0);

@@ -47,8 +47,7 @@ namespace McSkin3D
                 new Point3D(bounds3D.X + bounds3D.SizeX, bounds3D.Y + bounds3D.SizeY, bounds3D.Z + bounds3D.SizeZ)
             };
 
-            // Seeded to opposite extremes so the first corner sets both bounds; corner X values
-            // 10, 40 and 90 give a width of 80.
+            // Seeded to opposite extremes so the first corner sets both bounds.
             double minX = double.MaxValue, minY = double.MaxValue;
             double maxX = double.MinValue, maxY = double.MinValue;
 
